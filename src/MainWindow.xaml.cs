@@ -228,7 +228,8 @@ namespace Detect
                 myFileVersionInfo_tbt = FileVersionInfo.GetVersionInfo(pmpath);
                 string curr_version = myFileVersionInfo_tbt.FileVersion;
                 // FileVersion is split on dots; fields 0 to 3 are compared as integers with the
-                // threshold's fields.
+                // threshold's fields, and a field decides only when all the fields before it are
+                // equal.
                 tbt_system_fileversion = curr_version.Split(new char[] { '.' });
                 tbt_arguments_fileversion = pm.Split(new char[] { '.' });
 
@@ -239,21 +240,21 @@ namespace Detect
                 }
                 else
                 {
-                    if (int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_arguments_fileversion[1]))
+                    if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_arguments_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_arguments_fileversion[1]))
                     {
                         System.Console.WriteLine("PM Driver version is OK. ");
                         return 0;
                     }
                     else
                     {
-                        if (int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_arguments_fileversion[2]))
+                        if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_arguments_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_arguments_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_arguments_fileversion[2]))
                         {
                             System.Console.WriteLine("PM Driver version is OK. ");
                             return 0;
                         }
                         else
                         {
-                            if (int.Parse(tbt_system_fileversion[3]) > int.Parse(tbt_arguments_fileversion[3]) || int.Parse(tbt_system_fileversion[3]) == int.Parse(tbt_arguments_fileversion[3]))
+                            if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_arguments_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_arguments_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_arguments_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_arguments_fileversion[3]))
                             {
                                 System.Console.WriteLine("PM Driver version is OK. ");
                                 return 0;
@@ -323,8 +324,8 @@ namespace Detect
 
         public int thunderbolt_driver_check()//check the thunderbolt driver version
         {
-            // Threshold compared field by field with the same cascade as PM_CHECK: a greater field
-            // at any position passes, and the last field also passes when equal.
+            // Threshold compared field by field: a greater field at any position passes, and the
+            // last field also passes when equal.
             string ver = "16.2.51.2";
             string[] tbt_command_fileversion = new string[7] { "", "", "", "", "", "", "" };
             string[] tbt_system_fileversion = new string[7] { "", "", "", "", "", "", "" };
