@@ -35,8 +35,9 @@ namespace Detect
         //main variables
         public int tbtstatus = 0;
         /// <summary>
-        /// 1 when WMI lists a Plug and Play device whose name contains "Thunderbolt", otherwise 0;
-        /// only the value 0 makes tbton and tbtoff force controller power through TBT_Control.
+        /// 1 when WMI lists a Plug and Play device whose name contains "Thunderbolt", otherwise 0,
+        /// and 0 once get_PD_Build_ID has forced power on; only the value 0 makes tbton and tbtoff
+        /// force controller power through TBT_Control.
         /// </summary>
         public int rtd3enable = 0;
         /// <summary>
@@ -58,9 +59,8 @@ namespace Detect
                 ManagementObjectCollection collection = searcher.Get();
                 foreach (ManagementObject obj in collection)
                 {
-                    // A device whose Name property is null throws here, which ends the scan
-                    // through the catch with rtd3enable left at 0.
-                    string name = obj["Name"].ToString();
+                    // A device whose Name property is null gives an empty name and the scan goes on.
+                    string name = Convert.ToString(obj["Name"]);
                     // The substring test is case-sensitive, so a device named with "thunderbolt"
                     // in lower case does not count.
                     if (name.IndexOf("Thunderbolt") >= 0)
@@ -782,12 +782,13 @@ namespace Detect
                 p.Start();
                 nvm = p.StandardOutput.ReadToEnd();
                 // The tool reports failure in its output text, so any output containing "Error" is
-                // printed and ends the process with -1 after a 5-second pause.
+                // printed and, after a 5-second pause and tbtoff, ends the process with -1.
                 if (nvm.IndexOf("Error") >= 0)
                 {
                     System.Console.WriteLine("Capturing Current NVM version failed!");
                     System.Console.WriteLine(nvm);
                     delay(5000);
+                    tbtoff();
                     exit(-1);
                 }
                 // For output "30.25" followed by a line ending, this leaves "30.25".
@@ -841,8 +842,10 @@ namespace Detect
                     }
 
                     // Forces power on through the BIOS interface whatever rtd3enable says, so this
-                    // path also covers the RTD3 case.
+                    // path also covers the RTD3 case; rtd3enable is then set to 0 so that tbtoff
+                    // powers the controller off again.
                     tbtControl.TbtIoControl(TBT_Control.TBT_SCRQ.SCRQ_Command.TBT_FORCE_PWR_ON);
+                    rtd3enable = 0;
 
                     CheckTbtForceOn();
                 }
