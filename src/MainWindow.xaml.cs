@@ -324,8 +324,8 @@ namespace Detect
 
         public int thunderbolt_driver_check()//check the thunderbolt driver version
         {
-            // Threshold compared field by field: a greater field at any position passes, and the
-            // last field also passes when equal.
+            // Threshold compared field by field: a field decides only when all the fields before
+            // it are equal, and the last field also passes when equal.
             string ver = "16.2.51.2";
             string[] tbt_command_fileversion = new string[7] { "", "", "", "", "", "", "" };
             string[] tbt_system_fileversion = new string[7] { "", "", "", "", "", "", "" };
@@ -358,7 +358,7 @@ namespace Detect
                 }
                 else
                 {
-                    if (int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
+                    if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
                     {
                         if (thundervolt_software_run() == 1500)
                         {
@@ -373,7 +373,7 @@ namespace Detect
                     }
                     else
                     {
-                        if (int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
+                        if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
                         {
                             if (thundervolt_software_run() == 1500)
                             {
@@ -388,7 +388,7 @@ namespace Detect
                         }
                         else
                         {
-                            if (int.Parse(tbt_system_fileversion[3]) > int.Parse(tbt_command_fileversion[3]) || int.Parse(tbt_system_fileversion[3]) == int.Parse(tbt_command_fileversion[3]))
+                            if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_command_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_command_fileversion[3]))
                             {
                                 if (thundervolt_software_run() == 1500)
                                 {
@@ -443,7 +443,7 @@ namespace Detect
                     }
                     else
                     {
-                        if (int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
+                        if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
                         {
                             if (thundervolt_software_run() == 1500)
                             {
@@ -458,7 +458,7 @@ namespace Detect
                         }
                         else
                         {
-                            if (int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
+                            if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
                             {
                                 if (thundervolt_software_run() == 1500)
                                 {
@@ -473,7 +473,7 @@ namespace Detect
                             }
                             else
                             {
-                                if (int.Parse(tbt_system_fileversion[3]) > int.Parse(tbt_command_fileversion[3]) || int.Parse(tbt_system_fileversion[3]) == int.Parse(tbt_command_fileversion[3]))
+                                if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_command_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_command_fileversion[3]))
                                 {
                                     if (thundervolt_software_run() == 1500)
                                     {
@@ -523,7 +523,7 @@ namespace Detect
                         }
                         else
                         {
-                            if (int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
+                            if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
                             {
                                 if (thundervolt_software_run() == 1500)
                                 {
@@ -538,7 +538,7 @@ namespace Detect
                             }
                             else
                             {
-                                if (int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
+                                if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
                                 {
                                     if (thundervolt_software_run() == 1500)
                                     {
@@ -553,7 +553,7 @@ namespace Detect
                                 }
                                 else
                                 {
-                                    if (int.Parse(tbt_system_fileversion[3]) > int.Parse(tbt_command_fileversion[3]) || int.Parse(tbt_system_fileversion[3]) == int.Parse(tbt_command_fileversion[3]))
+                                    if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_command_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_command_fileversion[3]))
                                     {
                                         if (thundervolt_software_run() == 1500)
                                         {
