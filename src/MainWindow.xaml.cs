@@ -104,7 +104,7 @@ namespace Detect
             // command_rec reads the project name, repeats the controller reads and calls compare,
             // which always ends the process with its result code.
             command_rec();
-            get_contorllers();
+            get_controllers();
             get_currentNVM();
             get_PD_Build_ID();
             tbtoff();
@@ -147,7 +147,7 @@ namespace Detect
 
                 // These reads fill controller, nvm and build_id, which compare needs;
                 // get_currentNVM depends on controller, so the order must stay.
-                get_contorllers();
+                get_controllers();
                 get_currentNVM();
                 get_PD_Build_ID();
                 compare();
@@ -178,13 +178,13 @@ namespace Detect
         /// </summary>
         string project;//var for user commanding type
         /// <summary>
-        /// Shared by get_contorllers and get_currentNVM; each call reassigns StartInfo and calls
+        /// Shared by get_controllers and get_currentNVM; each call reassigns StartInfo and calls
         /// Close after reading, which lets the same object be started again.
         /// </summary>
         Process p = new Process();//running the commands
         Process q = new Process();//running the commands
         /// <summary>
-        /// Holds the last tool command line built by get_contorllers or get_currentNVM.
+        /// Holds the last tool command line built by get_controllers or get_currentNVM.
         /// </summary>
         string command;//Store the command 
         /// <summary>
@@ -345,7 +345,7 @@ namespace Detect
                 {
                     // A passing version still fails when the Thunderbolt process is not running;
                     // for this first driver file that gives 1570 on the first three fields.
-                    if (thundervolt_software_run() == 1500)
+                    if (thunderbolt_software_run() == 1500)
                     {
                         System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                         return 1570;
@@ -360,7 +360,7 @@ namespace Detect
                 {
                     if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
                     {
-                        if (thundervolt_software_run() == 1500)
+                        if (thunderbolt_software_run() == 1500)
                         {
                             System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                             return 1570;
@@ -375,7 +375,7 @@ namespace Detect
                     {
                         if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
                         {
-                            if (thundervolt_software_run() == 1500)
+                            if (thunderbolt_software_run() == 1500)
                             {
                                 System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                 return 1570;
@@ -390,7 +390,7 @@ namespace Detect
                         {
                             if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_command_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_command_fileversion[3]))
                             {
-                                if (thundervolt_software_run() == 1500)
+                                if (thunderbolt_software_run() == 1500)
                                 {
                                     System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                     // With this first driver file, the last-field pass with the
@@ -430,7 +430,7 @@ namespace Detect
 
                     if (int.Parse(tbt_system_fileversion[0]) > int.Parse(tbt_command_fileversion[0]))
                     {
-                        if (thundervolt_software_run() == 1500)
+                        if (thunderbolt_software_run() == 1500)
                         {
                             System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                             return 1510;
@@ -445,7 +445,7 @@ namespace Detect
                     {
                         if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
                         {
-                            if (thundervolt_software_run() == 1500)
+                            if (thunderbolt_software_run() == 1500)
                             {
                                 System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                 return 1510;
@@ -460,7 +460,7 @@ namespace Detect
                         {
                             if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
                             {
-                                if (thundervolt_software_run() == 1500)
+                                if (thunderbolt_software_run() == 1500)
                                 {
                                     System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                     return 1510;
@@ -475,7 +475,7 @@ namespace Detect
                             {
                                 if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_command_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_command_fileversion[3]))
                                 {
-                                    if (thundervolt_software_run() == 1500)
+                                    if (thunderbolt_software_run() == 1500)
                                     {
                                         System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                         return 1510;
@@ -510,7 +510,7 @@ namespace Detect
 
                         if (int.Parse(tbt_system_fileversion[0]) > int.Parse(tbt_command_fileversion[0]))
                         {
-                            if (thundervolt_software_run() == 1500)
+                            if (thunderbolt_software_run() == 1500)
                             {
                                 System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                 return 1570;
@@ -525,7 +525,7 @@ namespace Detect
                         {
                             if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) > int.Parse(tbt_command_fileversion[1]))
                             {
-                                if (thundervolt_software_run() == 1500)
+                                if (thunderbolt_software_run() == 1500)
                                 {
                                     System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                     return 1570;
@@ -540,7 +540,7 @@ namespace Detect
                             {
                                 if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) > int.Parse(tbt_command_fileversion[2]))
                                 {
-                                    if (thundervolt_software_run() == 1500)
+                                    if (thunderbolt_software_run() == 1500)
                                     {
                                         System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                         return 1570;
@@ -555,7 +555,7 @@ namespace Detect
                                 {
                                     if (int.Parse(tbt_system_fileversion[0]) == int.Parse(tbt_command_fileversion[0]) && int.Parse(tbt_system_fileversion[1]) == int.Parse(tbt_command_fileversion[1]) && int.Parse(tbt_system_fileversion[2]) == int.Parse(tbt_command_fileversion[2]) && int.Parse(tbt_system_fileversion[3]) >= int.Parse(tbt_command_fileversion[3]))
                                     {
-                                        if (thundervolt_software_run() == 1500)
+                                        if (thunderbolt_software_run() == 1500)
                                         {
                                             System.Console.WriteLine("Please update the Thunderbolt driver to the latest version ");
                                             return 1570;
@@ -591,7 +591,7 @@ namespace Detect
         /// It returns 1500 when the name is absent and 0 when present, and the driver check treats
         /// 1500 as failure.
         /// </summary>
-        public int thundervolt_software_run()//check thunderbolt software is running or not
+        public int thunderbolt_software_run()//check thunderbolt software is running or not
         {
             Process process_task = new Process();
             string tasklist = "tasklist";
@@ -731,7 +731,7 @@ namespace Detect
         /// Runs the detection tool's enumerate command and keeps its output, minus the line ending,
         /// in controller for the later NVM query. Any failure prints a message and exits with -1.
         /// </summary>
-        public void get_contorllers()
+        public void get_controllers()
         {
             try
             {
@@ -760,7 +760,7 @@ namespace Detect
         }
 
         /// <summary>
-        /// Needs controller from get_contorllers, because it passes that name to the tool. It
+        /// Needs controller from get_controllers, because it passes that name to the tool. It
         /// stores the trimmed NVM version in nvm for compare.
         /// </summary>
         public void get_currentNVM()
@@ -944,7 +944,7 @@ namespace Detect
                 float nvm_id_project = float.Parse(same[0]);//put the NVM version from project file
                 // int.Parse accepts leading and trailing white space, so a trailing line ending
                 // after the build number still parses.
-                int build_id_porject_int = int.Parse(same[1]);//put the Build ID from project file
+                int build_id_project_int = int.Parse(same[1]);//put the Build ID from project file
 
                 //transform the build_id format 
                 string output = build_id.Substring(5, 2);//cut the string to get the build ID
@@ -961,7 +961,7 @@ namespace Detect
                 // Update is needed when either reference value is higher. With reference "31,45"
                 // and controller 30.25 build 45, 31 > 30 gives y = 0. With reference "30,40" and
                 // controller 30 build 42, neither test passes, which gives y = 1.
-                if (nvm_id_project > int.Parse(nvm) || build_id_porject_int > output2)
+                if (nvm_id_project > int.Parse(nvm) || build_id_project_int > output2)
                 {
                     y = 0;
                 }
