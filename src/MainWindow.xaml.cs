@@ -172,7 +172,7 @@ namespace Detect
         /// Exit code set by compare: 0 when the reference file is newer, 1 when the controller is
         /// at or above it, -1 when compare fails; it stays 0 on the marker and missing-file paths.
         /// </summary>
-        int y = 0;//var for detecting the result of the build ID and NVM version compare
+        int compare_result = 0;//var for detecting the result of the build ID and NVM version compare
         /// <summary>
         /// Product name from the first argument, or the test-only marker when there is none.
         /// </summary>
@@ -595,7 +595,7 @@ namespace Detect
         {
             Process process_task = new Process();
             string tasklist = "tasklist";
-            string str1 = "";
+            string tasklist_output = "";
 
             process_task.StartInfo.FileName = "cmd.exe";
             process_task.StartInfo.Arguments = "/c " + tasklist;
@@ -606,10 +606,10 @@ namespace Detect
             process_task.StartInfo.CreateNoWindow = true;
             process_task.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Minimized;
             process_task.Start();
-            str1 = process_task.StandardOutput.ReadToEnd();
+            tasklist_output = process_task.StandardOutput.ReadToEnd();
             // Plain substring search in tasklist's output; any listed image whose name contains
             // this text counts as running.
-            if (str1.IndexOf("Thunderbolt.exe") < 0)
+            if (tasklist_output.IndexOf("Thunderbolt.exe") < 0)
             {
                 System.Console.WriteLine("Thuderbolt driver is not installed. ");
                 return 1500;
@@ -894,8 +894,8 @@ namespace Detect
 
         /// <summary>
         /// Reads the reference file for the product, compares its NVM major version and build
-        /// number with the controller's, and always ends the process with y. For the marker or a
-        /// missing file it exits early with y still 0.
+        /// number with the controller's, and always ends the process with compare_result. For the
+        /// marker or a missing file it exits early with compare_result still 0.
         /// </summary>
         public void compare()
         {
@@ -909,7 +909,7 @@ namespace Detect
                 if (project.ToLower().EndsWith("LCFCTESTONLY", StringComparison.CurrentCultureIgnoreCase))//when type is null, the project would be "LCFCTESTONLY" and exit the app
                 {
                     tbtoff();
-                    exit(y);
+                    exit(compare_result);
                 }
 
                 // The product name is lowercased and ".txt" is added unless present, so argument
@@ -923,8 +923,8 @@ namespace Detect
                     path = baseDirectoryPath + project.ToLower() + ".txt";//make the file name has .txt in end
                 }
 
-                // A missing reference file prints the banner and exits with y, which is still 0 at
-                // this point.
+                // A missing reference file prints the banner and exits with compare_result, which is
+                // still 0 at this point.
                 if (!File.Exists(path))
                 {
                     System.Console.WriteLine("*******************************************");
@@ -934,23 +934,23 @@ namespace Detect
                     System.Console.WriteLine("*******************************************");
                     System.Console.WriteLine("Done");
                     tbtoff();
-                    exit(y);
+                    exit(compare_result);
                 }
 
                 // The file must hold "NVM,Build" such as "31,45"; only the first two comma fields
                 // are read, and a file without a comma throws and gives -1.
-                string build_id_project = File.ReadAllText(path);//read the project file
-                string[] same = build_id_project.Split(new char[] { ',' });//Split NVM and Build ID from project file
-                float nvm_id_project = float.Parse(same[0]);//put the NVM version from project file
+                string project_file_text = File.ReadAllText(path);//read the project file
+                string[] project_fields = project_file_text.Split(new char[] { ',' });//Split NVM and Build ID from project file
+                float nvm_id_project = float.Parse(project_fields[0]);//put the NVM version from project file
                 // int.Parse accepts leading and trailing white space, so a trailing line ending
                 // after the build number still parses.
-                int build_id_project_int = int.Parse(same[1]);//put the Build ID from project file
+                int build_id_project_int = int.Parse(project_fields[1]);//put the Build ID from project file
 
                 //transform the build_id format 
-                string output = build_id.Substring(5, 2);//cut the string to get the build ID
+                string build_id_part = build_id.Substring(5, 2);//cut the string to get the build ID
                 // Throws when build_id is shorter than 7 characters or those two characters are
                 // not a number, which gives -1.
-                int output2 = int.Parse(output);//trans the build ID into integer type
+                int build_id_int = int.Parse(build_id_part);//trans the build ID into integer type
 
                 //Grabe the NVM version from the Thunderbolt Detect command
                 string[] nvm_new = nvm.Split(new char[] { '.' });//split the NVM version
@@ -959,28 +959,29 @@ namespace Detect
                 nvm = nvm_new[0];//NVM version only need the Major version (EX. 30.25 -> 30)
 
                 // Update is needed when either reference value is higher. With reference "31,45"
-                // and controller 30.25 build 45, 31 > 30 gives y = 0. With reference "30,40" and
-                // controller 30 build 42, neither test passes, which gives y = 1.
-                if (nvm_id_project > int.Parse(nvm) || build_id_project_int > output2)
+                // and controller 30.25 build 45, 31 > 30 gives compare_result = 0. With reference
+                // "30,40" and controller 30 build 42, neither test passes, which gives
+                // compare_result = 1.
+                if (nvm_id_project > int.Parse(nvm) || build_id_project_int > build_id_int)
                 {
-                    y = 0;
+                    compare_result = 0;
                 }
                 else
                 {
-                    y = 1;
+                    compare_result = 1;
                 }
             }
             catch
             {
                 // Any parse or read failure pauses 4 seconds and sets the exit code -1.
                 delay(4000);
-                y = -1;
+                compare_result = -1;
             }
             System.Console.WriteLine("Done");
             tbtoff();
             // Every path that gets past the early exits ends here, so compare never returns to
             // command_rec.
-            exit(y);
+            exit(compare_result);
         }
 
         /// <summary>
