@@ -18,7 +18,6 @@ using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
 using System.IO;
-using System.Diagnostics;
 using FwUpdateAPI;
 using Microsoft.Win32;
 using System.ComponentModel;
@@ -182,7 +181,6 @@ namespace Detect
         /// Close after reading, which lets the same object be started again.
         /// </summary>
         Process p = new Process();//running the commands
-        Process q = new Process();//running the commands
         /// <summary>
         /// Holds the last tool command line built by get_controllers or get_currentNVM.
         /// </summary>
@@ -694,7 +692,7 @@ namespace Detect
             if (rtd3enable == 0)
             {
                 tbtControl = new TBT_Control.TBT_SCRQ();
-                uint u32Result = tbtControl.TbtIoControl(TBT_Control.TBT_SCRQ.SCRQ_Command.TBT_FORCE_PWR_ON);
+                tbtControl.TbtIoControl(TBT_Control.TBT_SCRQ.SCRQ_Command.TBT_FORCE_PWR_ON);
                 System.Console.WriteLine("Wait 7 seconds to force Thunderbolt device to be power on... ");
                 // Fixed 7-second wait after the power-on command, so the controller can appear
                 // before it is enumerated.
@@ -711,7 +709,7 @@ namespace Detect
             if (rtd3enable == 0)
             {
                 tbtControl = new TBT_Control.TBT_SCRQ();
-                uint u32Result = tbtControl.TbtIoControl(TBT_Control.TBT_SCRQ.SCRQ_Command.TBT_FORCE_PWR_OFF);
+                tbtControl.TbtIoControl(TBT_Control.TBT_SCRQ.SCRQ_Command.TBT_FORCE_PWR_OFF);
                 System.Console.WriteLine("Wait few seconds to force Thunderbolt device to be power off ... ");
                 // Fixed 2-second wait after the power-off request, which compare calls just before
                 // exit.
@@ -816,8 +814,6 @@ namespace Detect
         {
             try
             {
-                bool checkTbtForceOn = false;
-
                 // When WMI already lists a controller, the power-up steps below are skipped.
                 if (CheckTbtForceOn())
                 {
@@ -858,7 +854,7 @@ namespace Detect
                 // Only the first controller from the dictionary's values is used.
                 CurrentController = controllers[0];
 
-                checkTbtForceOn = Utilities.WakeTbtController(CurrentController);
+                Utilities.WakeTbtController(CurrentController);
                 // The returned string is kept for compare, which takes the two characters at index
                 // 5 and 6 as the build number.
                 build_id = Utilities.GetCurrentBuildId(CurrentController);
